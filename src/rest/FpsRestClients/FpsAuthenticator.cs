@@ -16,7 +16,7 @@ namespace FpsRestClients
         }
         public void Authenticate(IRestClient client, IRestRequest request)
         {
-            request?.AddHeader(ApiKeyHeaderName, ApiKey).AddHeader(UserTokenHeaderName, UserToken);
+            request?.AddOrUpdateHeader(ApiKeyHeaderName, ApiKey).AddOrUpdateHeader(UserTokenHeaderName, UserToken);
         }
     }
 }
