@@ -74,14 +74,14 @@ namespace FpsServer
             switch (request.HttpMethod + " " + request.Url.AbsolutePath)
             {
                 case "GET /api/s1/accounts":
-                    return (200, _accounts.Select(a => new { code = 1, name = a.Name, key = a.Key, active = true }).ToList());
+                    return (200, _accounts.Select(AccountJson).ToList());
                 case "POST /api/s1/account/create":
                 {
                     var name = Body(request).GetProperty("name").GetString();
                     if (string.IsNullOrEmpty(name)) return Error(400, 403, "name is empty");
                     var account = (Name: name, Key: Guid.NewGuid().ToString());
                     _accounts.Add(account);
-                    return (200, new { code = 1, name = account.Name, key = account.Key, active = true });
+                    return (200, AccountJson(account));
                 }
                 case "POST /api/s1/operation/create":
                 {
@@ -120,6 +120,8 @@ namespace FpsServer
                     return Error(404, 0, "unknown path");
             }
         }
+
+        private static object AccountJson((string Name, string Key) account) => new { code = 1, name = account.Name, key = account.Key, active = true };
 
         private static (int, object) Error(int status, int codeError, string error) => (status, new { code = 0, CodeError = codeError, error });
 
