@@ -93,7 +93,7 @@ namespace FpsServer
                     var socket = new { socket_server = "ws" + _url.Substring(4) + "socket", access_token = Guid.NewGuid().ToString() };
                     return (200, new { code = 1, qrKey = Guid.NewGuid().ToString(), sale_token = operation.SaleToken, data_socket = socket });
                 }
-                case "GET /operation/result":
+                case "GET /api/s1/operation/result":
                 {
                     var operation = Find(request.QueryString["sale_token"]);
                     if (operation == null) return Error(400, 101, "operation not found");

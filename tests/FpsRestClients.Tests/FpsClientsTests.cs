@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using FpsRestClients.Extensions;
 using FpsRestClients.Models;
 using FpsRestClients.Payment;
@@ -93,6 +95,26 @@ namespace FpsRestClients.Tests
             _settings.PosKey = "unknown";
             var refused = client.Create(301m, Items);
             Assert.Equal((FpsResponseCode.Error, FpsResponseCodeError.NotFoundPos), (refused.Code, refused.CodeError));
+        }
+
+        [Fact]
+        public void CheckPayment_WaitsForPendingAnswerPastClientTimeout()
+        {
+            using var slow = new HttpListener();
+            slow.Prefixes.Add(_settings.Server.ToString());
+            slow.Start();
+            slow.BeginGetContext(result =>
+            {
+                var response = slow.EndGetContext(result).Response;
+                response.ContentType = "application/json";
+                Thread.Sleep(TimeSpan.FromSeconds(4));
+                response.OutputStream.Write(Encoding.UTF8.GetBytes("{\"code\":0,\"CodeError\":205}"));
+                response.Close();
+            }, null);
+
+            var pending = new FpsPaymentRestClient(_logger, _settings).CheckPayment("token");
+
+            Assert.Equal((FpsResponseCode.Error, (FpsResponseCodeError)205), (pending.Code, pending.CodeError));
         }
 
         [Fact]

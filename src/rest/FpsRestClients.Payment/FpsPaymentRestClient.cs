@@ -13,7 +13,7 @@ namespace FpsRestClients.Payment
         private const string PaymentCreatePath = "api/s1/operation/create";
         private const string PaymentCancelPath = "api/s1/operation/cancel";
         private const string PaymentReturnPath = "api/s1/operation/return";
-        private const string PaymentCheckStatusPath = "/operation/result";
+        private const string PaymentCheckStatusPath = "api/s1/operation/result";
 
         public ILogger Logger { get; set; }
         public IRestClient RestClient { get; set; }
@@ -134,7 +134,8 @@ namespace FpsRestClients.Payment
                 IRestRequest request = new RestRequest
                 {
                     Resource = PaymentCheckStatusPath,
-                    Method = Method.GET
+                    Method = Method.GET,
+                    Timeout = (int)TimeSpan.FromSeconds(15).TotalMilliseconds
                 }.AddQueryParameter("sale_token", saleToken);
                 var response = RestClient.Execute<FpsCheckPaymentResponse>(request, Logger);
                 return response.Data;
