@@ -13,17 +13,17 @@ namespace FpsRestClients.Pos
     /// </summary>
     public class FpsPosRestClient : IFpsPosRestClient
     {
-        private readonly IRestClient _clients;
+        private readonly IRestClient _client;
         private readonly ILogger _logger;
         private const string PosListPath = "api/s1/accounts";
         private const string PosCreatePath = "api/s1/account/create";
         public FpsPosRestClient(ILogger logger, FpsSettings settings)
         {
             _logger = logger;
-            _clients = new RestClient().UseNewtonsoftJson();
-            _clients.BaseUrl = settings.Server;
-            _clients.Authenticator = new FpsAuthenticator(settings.ApiKey, settings.UserToken);
-            _clients.Timeout = (int)TimeSpan.FromSeconds(3).TotalMilliseconds;
+            _client = new RestClient().UseNewtonsoftJson();
+            _client.BaseUrl = settings.Server;
+            _client.Authenticator = new FpsAuthenticator(settings.ApiKey, settings.UserToken);
+            _client.Timeout = (int)TimeSpan.FromSeconds(3).TotalMilliseconds;
             System.Net.ServicePointManager.UseNagleAlgorithm = false;
         }
         /// <summary>
@@ -39,7 +39,7 @@ namespace FpsRestClients.Pos
                     Resource = PosListPath,
                     Method = Method.GET
                 };
-                var response = _clients.Execute<List<FpsPosResponse>>(request, _logger);
+                var response = _client.Execute<List<FpsPosResponse>>(request, _logger);
                 if (!response.IsSuccessful) throw new Exception(response.Content);
                 return response.Data;
             }
@@ -63,7 +63,7 @@ namespace FpsRestClients.Pos
                     Resource = PosCreatePath,
                     Method = Method.POST
                 }.AddJsonBody(new { name = posName });
-                var response = _clients.Execute<FpsPosResponse>(request, _logger);
+                var response = _client.Execute<FpsPosResponse>(request, _logger);
                 if (!response.IsSuccessful) throw new Exception(response.Content);
                 return response.Data;
             }
