@@ -29,7 +29,7 @@ namespace FpsRestClients.Extensions
                 {
                     Resource = request.Resource,
                     BodyParameters = request.Parameters?.Where(i => i.Type == ParameterType.GetOrPost).ToDictionary(item => item.Name, item => item.Value),
-                    QueryStringParameters = request.Parameters?.Where(i => i.Type == ParameterType.HttpHeader).ToDictionary(item => item.Name, item => SecretHeaderNames.Contains(item.Name) ? (object)"***" : item.Value),
+                    QueryStringParameters = request.Parameters?.Where(i => i.Type == ParameterType.HttpHeader).ToDictionary(item => item.Name, item => SecretHeaderNames.Contains(item.Name) ? "***" : item.Value),
                     UrlSegmentParameters = request.Parameters?.Where(i => i.Type == ParameterType.RequestBody).ToDictionary(item => item.Name, item => item.Value)?.FirstOrDefault().Value
                 };
                 var response4Log = new
